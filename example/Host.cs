@@ -18,8 +18,10 @@ namespace PeldeBex.BigHeads.Example
         private readonly string _configDir;
         private readonly bool _batchMode;
         private readonly PlayerProfile _profile;
-        private Plugin _plugin;
         private Terminal _console;
+
+        /// <summary>The loaded plug-in, on the loader's game object.</summary>
+        public Plugin Plugin { get; private set; }
 
         public Host(string configDir, bool batchMode, string playerName)
         {
@@ -34,8 +36,8 @@ namespace PeldeBex.BigHeads.Example
             Paths.ConfigPath = _configDir;
             Application.isBatchMode = _batchMode;
             ZNet.SetServer(true);
-            _plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
-            _plugin.SendMessage("Start");
+            Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+            Plugin.SendMessage("Start");
             if (!_batchMode)
             {
                 new GameObject("MessageHud").AddComponent<MessageHud>();
@@ -59,15 +61,15 @@ namespace PeldeBex.BigHeads.Example
         public void Frame()
         {
             Time.Advance(FrameSeconds);
-            _plugin.SendMessage("Update");
-            _plugin.SendMessage("LateUpdate");
+            Plugin.SendMessage("Update");
+            Plugin.SendMessage("LateUpdate");
         }
 
         /// <summary>Quitting: the world is left, and the plug-in is disabled and destroyed.</summary>
         public void Stop()
         {
             if (Game.instance != null) Game.instance.Logout();
-            UnityEngine.Object.Destroy(_plugin.gameObject);
+            UnityEngine.Object.Destroy(Plugin.gameObject);
         }
 
         /// <summary>A peer connects to this machine; on a client that peer is the server.</summary>
