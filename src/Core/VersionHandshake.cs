@@ -64,13 +64,6 @@ namespace PeldeBex.Core
             else Log.Warning("The server runs " + _mod.Name + " " + (theirs ?? "(none)") + ", this machine " + _mod.Version + ". Big heads stay off.");
         }
 
-        private static void Forget()
-        {
-            PeerVersions.Clear();
-            _serverAnswered = false;
-            _synced.Reset();
-        }
-
         [HarmonyPatch(typeof(ZNet), "OnNewConnection")]
         private static class NewConnectionPatch
         {
@@ -127,7 +120,12 @@ namespace PeldeBex.Core
         [HarmonyPatch(typeof(ZNet), "Shutdown")]
         private static class ShutdownPatch
         {
-            private static void Postfix() { Forget(); }
+            private static void Postfix()
+            {
+                PeerVersions.Clear();
+                _serverAnswered = false;
+                _synced.Reset();
+            }
         }
     }
 }
