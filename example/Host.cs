@@ -75,7 +75,7 @@ namespace PeldeBex.BigHeads.Example
         /// <summary>A peer connects to this machine; on a client that peer is the server.</summary>
         public ZNetPeer Connect(string name)
         {
-            var peer = new ZNetPeer(new LoopbackSocket(name), !ZNet.instance.IsServer());
+            var peer = new ZNetPeer(new LoopbackSocket(name));
             ZNet.instance.OnNewConnection(peer);
             return peer;
         }

@@ -53,9 +53,9 @@ namespace BepInEx.Logging
     /// <summary>A named log source; every line goes to the console as the loader's console shows it.</summary>
     public sealed class ManualLogSource
     {
-        public string SourceName { get; private set; }
+        private readonly string _sourceName;
 
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        public ManualLogSource(string sourceName) { _sourceName = sourceName; }
 
         public void LogInfo(object data) { Write("Info", data); }
         public void LogWarning(object data) { Write("Warning", data); }
@@ -63,7 +63,7 @@ namespace BepInEx.Logging
 
         private void Write(string level, object data)
         {
-            Console.WriteLine("[" + level.PadRight(7) + ":" + SourceName.PadLeft(10) + "] " + data);
+            Console.WriteLine("[" + level.PadRight(7) + ":" + _sourceName.PadLeft(10) + "] " + data);
         }
     }
 }
@@ -73,8 +73,7 @@ namespace BepInEx.Configuration
     /// <summary>Bounds what an entry accepts.</summary>
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; private set; }
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
+        protected AcceptableValueBase(Type valueType) { }
         public abstract object Clamp(object value);
         public abstract bool IsValid(object value);
     }

@@ -77,14 +77,8 @@ public sealed class ZRpc
     }
 
     private readonly Dictionary<string, Action<ZRpc, object[]>> m_functions = new Dictionary<string, Action<ZRpc, object[]>>();
-    private readonly ISocket m_socket;
-
     /// <summary>What this machine sent to the peer, oldest first.</summary>
     public readonly List<Call> m_sent = new List<Call>();
-
-    public ZRpc(ISocket socket) { m_socket = socket; }
-
-    public ISocket GetSocket() { return m_socket; }
 
     public void Register<T>(string name, Action<ZRpc, T> f)
     {
@@ -121,16 +115,14 @@ public sealed class ZNetPeer
 {
     public readonly ISocket m_socket;
     public readonly ZRpc m_rpc;
-    public readonly bool m_server;
     public long m_uid;
     public string m_playerName = "";
     public ZDOID m_characterID = ZDOID.None;
 
-    public ZNetPeer(ISocket socket, bool server)
+    public ZNetPeer(ISocket socket)
     {
         m_socket = socket;
-        m_server = server;
-        m_rpc = new ZRpc(socket);
+        m_rpc = new ZRpc();
     }
 }
 
@@ -156,7 +148,6 @@ public sealed class ZNet : MonoBehaviour
     private static bool m_isServer = true;
     private readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
     private readonly List<PlayerInfo> m_players = new List<PlayerInfo>();
-    private ConnectionStatus m_connectionStatus = ConnectionStatus.None;
 
     /// <summary>Set before the world starts: host a world (single player or a server), or join one.</summary>
     public static void SetServer(bool server) { m_isServer = server; }
@@ -176,7 +167,6 @@ public sealed class ZNet : MonoBehaviour
     }
 
     public bool IsServer() { return m_isServer; }
-    public ConnectionStatus GetConnectionStatus() { return m_connectionStatus; }
     public List<ZNetPeer> GetPeers() { return m_peers; }
     public List<PlayerInfo> GetPlayerList() { return m_players; }
 
@@ -205,7 +195,6 @@ public sealed class ZNet : MonoBehaviour
         m_peers.Add(peer);
         peer.m_rpc.Register<ZPackage>("PeerInfo", RPC_PeerInfo);
         peer.m_rpc.Register<int>("Error", RPC_Error);
-        if (!m_isServer) m_connectionStatus = ConnectionStatus.Connecting;
     }
 
     /// <summary>The peer says who it is: a client's uid and player name. The server accepts it here.</summary>
@@ -216,20 +205,12 @@ public sealed class ZNet : MonoBehaviour
         if (peer == null) return;
         peer.m_uid = pkg.ReadLong();
         peer.m_playerName = pkg.ReadString();
-        if (m_isServer)
-        {
-            m_players.Add(new PlayerInfo { m_name = peer.m_playerName, m_characterID = peer.m_characterID });
-        }
-        else
-        {
-            m_connectionStatus = ConnectionStatus.Connected;
-        }
+        if (m_isServer) m_players.Add(new PlayerInfo { m_name = peer.m_playerName, m_characterID = peer.m_characterID });
     }
 
     /// <summary>The server refused this client.</summary>
     private void RPC_Error(ZRpc rpc, int error)
     {
-        m_connectionStatus = (ConnectionStatus)error;
         ZNetPeer peer = GetPeer(rpc);
         if (peer != null) Disconnect(peer);
     }
@@ -321,7 +302,6 @@ public sealed class ZDO
     private readonly Dictionary<int, long> m_longs = new Dictionary<int, long>();
     private readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
 
-    public long GetOwner() { return m_owner; }
     public void SetOwner(long uid) { m_owner = uid; }
     public bool IsOwner() { return m_owner == ZDOMan.GetSessionID(); }
 
