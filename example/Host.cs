@@ -141,8 +141,8 @@ namespace PeldeBex.BigHeads.Example
         {
             var hit = new HitData();
             HitData.HitType type;
-            Player player = Find(killer);
             if (killer.Length == 0) return hit;
+            Player player = Find(killer);
             if (Enum.TryParse(killer, true, out type) && !char.IsDigit(killer[0])) hit.m_hitType = type;
             else if (player != null)
             {

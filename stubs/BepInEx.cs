@@ -217,13 +217,11 @@ namespace BepInEx.Configuration
         private bool _loading;
 
         public string ConfigFilePath { get; private set; }
-        public bool SaveOnConfigSet { get; set; }
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
             ConfigFilePath = configPath;
-            SaveOnConfigSet = true;
-            if (File.Exists(ConfigFilePath)) Reload();
+            if (File.Exists(ConfigFilePath)) Load();
             else if (saveOnInit) Save();
         }
 
@@ -234,10 +232,6 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            foreach (ConfigEntryBase existing in _entries)
-            {
-                if (existing.Definition.Section == section && existing.Definition.Key == key) return (ConfigEntry<T>)existing;
-            }
             var entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), defaultValue, configDescription);
             _entries.Add(entry);
             string text;
@@ -248,10 +242,9 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        /// <summary>Reads the file again; bound entries take the values it holds now.</summary>
-        public void Reload()
+        /// <summary>Reads the file's values, for the entries bound later.</summary>
+        private void Load()
         {
-            _orphans.Clear();
             string section = "";
             foreach (string raw in File.ReadAllLines(ConfigFilePath))
             {
@@ -265,18 +258,11 @@ namespace BepInEx.Configuration
                 int eq = line.IndexOf('=');
                 if (eq > 0) _orphans[section + "\n" + line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
             }
-            _loading = true;
-            foreach (ConfigEntryBase entry in _entries)
-            {
-                string text;
-                if (_orphans.TryGetValue(entry.Definition.Section + "\n" + entry.Definition.Key, out text)) entry.SetSerializedValue(text);
-            }
-            _loading = false;
         }
 
         public void Save()
         {
-            if (_loading || !SaveOnConfigSet) return;
+            if (_loading) return;
             var lines = new List<string>();
             var sections = new List<string>();
             foreach (ConfigEntryBase entry in _entries)
