@@ -138,19 +138,33 @@ namespace PeldeBex.BigHeads.Tests
             Host.Run("die Fall");
             Assert.Contains("[Center] " + BigHeadsControl.LastRoast, Out.ToString());
 
-            ZNetPeer bob = Client("Bob", "1.0.0");
-            string rpc = Plugin.Mod.RpcName(Names.RoastRpc);
-            System.Func<string, byte, bool> send = (name, protocol) =>
-            {
-                string before = BigHeadsControl.LastRoast;
-                var wire = RoastWire.Encode(new RoastMessage { Name = name, HitType = HitKind.Fall, Scale = 1.4f, Deaths = 2, Seed = 7 });
-                ZRoutedRpc.instance.HandleRoutedRPC(bob.m_uid, rpc, Pkg(protocol, wire));
-                return BigHeadsControl.LastRoast != before && BigHeadsControl.LastRoast.Contains(name);
-            };
-            Assert.False(send("Alice", 1)); // names someone other than its sender
-            Assert.False(send("Bob", 2)); // another protocol
-            Assert.True(send("Bob", 1));
-            Assert.False(send("Bob", 1)); // the sender's third roast in ten seconds was the last allowed
+            long bob = Client("Bob", "1.0.0").m_uid;
+            Assert.False(Roast(bob, "Alice", 1)); // names someone other than its sender
+            Assert.False(Roast(bob, "Bob", 2)); // another protocol
+            Assert.True(Roast(bob, "Bob", 1));
+            Assert.False(Roast(bob, "Bob", 1)); // the sender's third roast in ten seconds was the last allowed
+        }
+
+        [Fact]
+        public void AClientKnowsARoastsSenderFromTheServersPlayerList()
+        {
+            Host.Run("logout");
+            ZNet.SetServer(false);
+            Host.Run("login");
+            Host.Connect("server").m_rpc.Receive(Plugin.Mod.RpcName("Handshake"), Pkg(Plugin.Mod.Id, "1.0.0"));
+            long bob = "Bob".GetStableHashCode();
+            ZNet.instance.GetPlayerList().Add(new ZNet.PlayerInfo { m_name = "Bob", m_characterID = new ZDOID(bob, 1u) });
+            Assert.True(Roast(bob, "Bob", 1));
+            Assert.False(Roast(bob, "Alice", 1));
+        }
+
+        /// <summary>A roast naming NAME arrives from the machine SENDER; true when a roast was shown.</summary>
+        private bool Roast(long sender, string name, byte protocol)
+        {
+            int shown = Out.ToString().Split("[Center] ").Length;
+            var wire = RoastWire.Encode(new RoastMessage { Name = name, HitType = HitKind.Fall, Scale = 1.4f, Deaths = 2, Seed = 7 });
+            ZRoutedRpc.instance.HandleRoutedRPC(sender, Plugin.Mod.RpcName(Names.RoastRpc), Pkg(protocol, wire));
+            return Out.ToString().Split("[Center] ").Length > shown;
         }
     }
 }
