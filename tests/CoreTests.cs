@@ -27,8 +27,6 @@ namespace PeldeBex.BigHeads.Tests
             private static void Postfix() { }
         }
 
-        private static string Handshake { get { return Plugin.Mod.RpcName("Handshake"); } }
-
         private static List<ZPackage> Sent(ZNetPeer peer, string method)
         {
             return peer.m_rpc.m_sent.FindAll(c => c.Method == method).ConvertAll(c => (ZPackage)c.Parameters[0]);
@@ -86,10 +84,7 @@ namespace PeldeBex.BigHeads.Tests
         [Fact]
         public void AClientRunsOnTheServersAnswerAndValuesUntilItDisconnects()
         {
-            Host.Run("logout");
-            ZNet.SetServer(false);
-            Host.Run("login");
-            ZNetPeer server = Host.Connect("server");
+            ZNetPeer server = JoinServer();
             Assert.Equal(Handshake, server.m_rpc.m_sent[0].Method);
 
             server.m_rpc.Receive(Handshake, Pkg(Plugin.Mod.Id, "2.0.0"));

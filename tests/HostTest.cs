@@ -40,6 +40,8 @@ namespace PeldeBex.BigHeads.Tests
 
         protected static Player Local { get { return Player.m_localPlayer; } }
 
+        protected static string Handshake { get { return Plugin.Mod.RpcName("Handshake"); } }
+
         protected static ZPackage Pkg(params object[] values)
         {
             var pkg = new ZPackage();
@@ -56,9 +58,18 @@ namespace PeldeBex.BigHeads.Tests
         protected ZNetPeer Client(string name, string version)
         {
             ZNetPeer peer = Host.Connect(name);
-            if (version != null) peer.m_rpc.Receive(Plugin.Mod.RpcName("Handshake"), Pkg(Plugin.Mod.Id, version));
+            if (version != null) peer.m_rpc.Receive(Handshake, Pkg(Plugin.Mod.Id, version));
             Host.SendPeerInfo(peer, name);
             return peer;
+        }
+
+        /// <summary>This machine leaves its world and joins a server's instead; returns the server's peer.</summary>
+        protected ZNetPeer JoinServer()
+        {
+            Host.Run("logout");
+            ZNet.SetServer(false);
+            Host.Run("login");
+            return Host.Connect("server");
         }
 
         internal static void SetLocal(Core.SyncedEntryBase entry, object value) { entry.Local.BoxedValue = value; }

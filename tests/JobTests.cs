@@ -148,10 +148,7 @@ namespace PeldeBex.BigHeads.Tests
         [Fact]
         public void AClientKnowsARoastsSenderFromTheServersPlayerList()
         {
-            Host.Run("logout");
-            ZNet.SetServer(false);
-            Host.Run("login");
-            Host.Connect("server").m_rpc.Receive(Plugin.Mod.RpcName("Handshake"), Pkg(Plugin.Mod.Id, "1.0.0"));
+            JoinServer().m_rpc.Receive(Handshake, Pkg(Plugin.Mod.Id, "1.0.0"));
             long bob = "Bob".GetStableHashCode();
             ZNet.instance.GetPlayerList().Add(new ZNet.PlayerInfo { m_name = "Bob", m_characterID = new ZDOID(bob, 1u) });
             Assert.True(Roast(bob, "Bob", 1));
