@@ -35,14 +35,21 @@ namespace PeldeBex.BigHeads
             }
             // _last moves on even when the player is dead or the clock stepped back, so that time
             // is never charged later. At 60 game seconds since the last call, the whole minute is
-            // charged at once.
+            // charged at once. A loss too small to count yet leaves _last where it was, so it adds
+            // up over the next calls instead of being dropped every frame.
             double elapsed = now - _last;
-            _last = now;
             if (!alive || elapsed <= 0)
             {
+                _last = now;
                 return false;
             }
-            return Set(HeadMath.Shrink(Scale, elapsed, perMinute, max));
+            float next = HeadMath.Shrink(Scale, elapsed, perMinute, max);
+            bool changed = Set(next);
+            if (changed || next <= HeadMath.NormalScale || HeadMath.ClampShrink(perMinute) <= 0f)
+            {
+                _last = now;
+            }
+            return changed;
         }
 
         /// <summary>Count a death and grow.</summary>

@@ -27,6 +27,11 @@ namespace PeldeBex.BigHeads.Tests
             Assert.Equal(1.08f, BigHeadsControl.MyScale, 2);
             Host.Run("wait 600");
             Assert.Equal(1f, BigHeadsControl.MyScale);
+            // At a slow rate each frame's loss is below the change threshold, and it still adds up.
+            SetLocal(Plugin.Cfg.ShrinkPerMinute, 0.0005f);
+            BigHeadsControl.SetMyScale(1.1f);
+            Host.Run("wait 1200");
+            Assert.Equal(1.09f, BigHeadsControl.MyScale, 3);
         }
 
         [Fact]

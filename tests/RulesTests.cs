@@ -138,6 +138,12 @@ namespace PeldeBex.BigHeads.Tests
             Assert.True(t.ClampTo(1.5f));
             Assert.Equal(1.5f, t.Scale);
             Assert.False(t.ClampTo(1.5f));
+            // Time spent at normal size is not held back for the next grown head.
+            t.Load(1f, 5, 6f);
+            Assert.False(t.Update(1000, true, 0.5f, 6f));
+            t.Load(2f, 5, 6f);
+            Assert.True(t.Update(1060, true, 0.5f, 6f));
+            Assert.Equal(1.5f, t.Scale);
         }
 
         [Theory]
