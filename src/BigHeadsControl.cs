@@ -99,7 +99,7 @@ namespace PeldeBex.BigHeads
             }
             else if (token.Length > 0)
             {
-                info.HitType = 1;
+                info.HitType = HitKind.EnemyHit;
                 info.Killer = token;
                 // A token starting with "$" also becomes the prefab, with the marker stripped.
                 // Otherwise the prefab is the token itself.
@@ -159,14 +159,14 @@ namespace PeldeBex.BigHeads
         {
             _cfg = cfg;
             _mod = mod;
-            _scaleKey = mod.ZdoKey("HeadScale");
+            _scaleKey = mod.ZdoKey(Names.ScaleKey);
             // Only the scale key is hashed up front, because ScaleOf reads it for every loaded
             // player on each apply pass.
             _scaleHash = _scaleKey.GetStableHashCode();
-            _deathsKey = mod.ZdoKey("HeadDeaths");
-            _savedScaleKey = mod.ZdoKey("Saved.HeadScale");
-            _savedDeathsKey = mod.ZdoKey("Saved.HeadDeaths");
-            _roastRpc = mod.RpcName("Roast");
+            _deathsKey = mod.ZdoKey(Names.DeathsKey);
+            _savedScaleKey = mod.ZdoKey(Names.SavedScaleKey);
+            _savedDeathsKey = mod.ZdoKey(Names.SavedDeathsKey);
+            _roastRpc = mod.RpcName(Names.RoastRpc);
         }
 
         internal static void Shutdown() { HeadApplier.RestoreAll(); _bound = null; }
@@ -200,9 +200,9 @@ namespace PeldeBex.BigHeads
         }
 
         /// <summary>
-        /// 3 matches HeadMath.DefaultMaxScale and is used only before Init.
+        /// The default cap is used only before Init.
         /// </summary>
-        private static float MaxScale { get { return _cfg == null ? 3f : _cfg.Max; } }
+        private static float MaxScale { get { return _cfg == null ? HeadMath.DefaultMaxScale : _cfg.Max; } }
 
         internal static bool IsLive(Player player)
         {
@@ -400,8 +400,8 @@ namespace PeldeBex.BigHeads
             // Without the routed RPC system, the roast is only shown on this machine.
             if (rpc == null) { Show(message); return; }
             var pkg = new ZPackage();
-            // This is protocol byte 1. RPC_Roast drops any other value.
-            pkg.Write((byte)1);
+            // RPC_Roast drops any other protocol byte.
+            pkg.Write((byte)Names.Protocol);
             pkg.Write(xml);
             rpc.InvokeRoutedRPC(0L, _roastRpc, pkg);
         }
@@ -447,7 +447,7 @@ namespace PeldeBex.BigHeads
                     return;
                 }
                 int version = pkg.ReadByte();
-                if (version != 1)
+                if (version != Names.Protocol)
                 {
                     Core.Log.Debug("Dropped a roast with protocol " + version + ".");
                     return;
