@@ -35,14 +35,14 @@ namespace PeldeBex.BigHeads
             HeadEnabled = synced.Bind("Head", "Enabled", true, "Deaths grow heads. When false every head is normal size.");
             // AcceptableValueRange bounds what BepInEx accepts for the entry. With 0, deaths still
             // count but heads do not grow.
-            GrowthPerDeath = synced.Bind("Head", "GrowthPerDeath", 0.2f, "How much the head scale goes up with each death. 0.2 is 20 percent.",
-                new AcceptableValueRange<float>(0f, 2f));
-            MaxScale = synced.Bind("Head", "MaxScale", 3f, "The biggest a head can get. 3 is 300 percent.",
-                new AcceptableValueRange<float>(1f, 6f));
-            ShrinkPerMinute = synced.Bind("Head", "ShrinkPerMinute", 0.02f, "How much the head scale goes down for each minute you stay alive, never below normal size.",
-                new AcceptableValueRange<float>(0f, 10f));
-            BossKillRelief = synced.Bind("Head", "BossKillRelief", 0.5f, "How much the head scale goes down for each boss killed in a group you were part of.",
-                new AcceptableValueRange<float>(0f, 5f));
+            GrowthPerDeath = synced.Bind("Head", "GrowthPerDeath", HeadMath.DefaultGrowthPerDeath, "How much the head scale goes up with each death. 0.2 is 20 percent.",
+                new AcceptableValueRange<float>(0f, HeadMath.MaxGrowthPerDeath));
+            MaxScale = synced.Bind("Head", "MaxScale", HeadMath.DefaultMaxScale, "The biggest a head can get. 3 is 300 percent.",
+                new AcceptableValueRange<float>(HeadMath.NormalScale, HeadMath.HardMaxScale));
+            ShrinkPerMinute = synced.Bind("Head", "ShrinkPerMinute", HeadMath.DefaultShrinkPerMinute, "How much the head scale goes down for each minute you stay alive, never below normal size.",
+                new AcceptableValueRange<float>(0f, HeadMath.MaxShrinkPerMinute));
+            BossKillRelief = synced.Bind("Head", "BossKillRelief", HeadMath.DefaultBossKillRelief, "How much the head scale goes down for each boss killed in a group you were part of.",
+                new AcceptableValueRange<float>(0f, HeadMath.MaxBossKillRelief));
             RoastEnabled = synced.Bind("Roast", "Enabled", true, "Show a roast on everyone's screen when a player dies. Needs Head.Enabled.");
         }
 
