@@ -277,12 +277,12 @@ namespace PeldeBex.BigHeads
             deaths = 0;
             var data = player.m_customData;
             if (data == null) return false;
-            string a, b;
+            string scaleText, deathsText;
             // Each value parses on its own. One valid entry is enough, and a bad one keeps its
             // default of 1 or 0.
-            bool hasA = data.TryGetValue(_savedScaleKey, out a) && HeadMath.TryParseScale(a, out scale);
-            bool hasB = data.TryGetValue(_savedDeathsKey, out b) && HeadMath.TryParseDeaths(b, out deaths);
-            return hasA || hasB;
+            bool hasScale = data.TryGetValue(_savedScaleKey, out scaleText) && HeadMath.TryParseScale(scaleText, out scale);
+            bool hasDeaths = data.TryGetValue(_savedDeathsKey, out deathsText) && HeadMath.TryParseDeaths(deathsText, out deaths);
+            return hasScale || hasDeaths;
         }
 
         private static void PushLocal(bool force)
@@ -594,8 +594,8 @@ namespace PeldeBex.BigHeads
                     return true;
                 }
                 // The argument is lowercased, so "RESET" works too.
-                string a = args.Length >= 2 ? args[1].ToLowerInvariant() : "";
-                if (a == "reset")
+                string arg = args.Length >= 2 ? args[1].ToLowerInvariant() : "";
+                if (arg == "reset")
                 {
                     ResetMine();
                     args.Context.AddString("Your head is back to normal. Your death count is zero. Enjoy it while it lasts.");
@@ -603,7 +603,7 @@ namespace PeldeBex.BigHeads
                 }
                 // No argument and "list" both list the heads. Anything else returns the usage
                 // text.
-                if (a.Length > 0 && a != "list") return "Usage: bigheads | bigheads reset";
+                if (arg.Length > 0 && arg != "list") return "Usage: bigheads | bigheads reset";
 
                 var rows = new List<LeaderboardRow>();
                 var all = Player.GetAllPlayers();

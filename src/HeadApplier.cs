@@ -38,7 +38,7 @@ namespace PeldeBex.BigHeads
         }
 
         private static readonly Dictionary<Player, Record> Records = new Dictionary<Player, Record>();
-        private static readonly List<Player> Dead = new List<Player>();
+        private static readonly List<Player> Destroyed = new List<Player>();
 
         /// <summary>Scales every loaded player's head to the size it should be drawn at.</summary>
         internal static void Apply()
@@ -190,16 +190,16 @@ namespace PeldeBex.BigHeads
 
         private static void Prune()
         {
-            Dead.Clear();
+            Destroyed.Clear();
             foreach (var pair in Records)
             {
                 // The key is a destroyed Unity object, which compares equal to null.
-                if (pair.Key == null) Dead.Add(pair.Key);
+                if (pair.Key == null) Destroyed.Add(pair.Key);
             }
             // Removal happens after the loop, because changing a Dictionary while enumerating it
             // throws.
-            for (int i = 0; i < Dead.Count; i++) Records.Remove(Dead[i]);
-            Dead.Clear();
+            for (int i = 0; i < Destroyed.Count; i++) Records.Remove(Destroyed[i]);
+            Destroyed.Clear();
         }
     }
 }
