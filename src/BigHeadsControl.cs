@@ -1,6 +1,3 @@
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -292,10 +289,9 @@ namespace PeldeBex.BigHeads
 
             float scale = Tracker.Scale;
             int deaths = Tracker.Deaths;
-            float max = MaxScale;
             // At normal or at the cap, any difference is written, however small. A head shrinking
             // from 1.003 to 1 is therefore not left short by the threshold.
-            bool edge = scale <= HeadMath.NormalScale || scale >= max;
+            bool edge = scale <= HeadMath.NormalScale || scale >= MaxScale;
 
             // Only the owner writes the ZDO; ZNetView syncs it to everyone else.
             if (player.m_nview.IsOwner() &&

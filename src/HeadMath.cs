@@ -81,7 +81,7 @@ namespace PeldeBex.BigHeads
             if (!Finite(scale)) return 100;
             // This is bounded by the hard cap, not the configured one. 2.5 shows as 250%, and
             // anything above 6 shows as 600%.
-            return (int)Math.Round((double)Math.Max(NormalScale, Math.Min(HardMaxScale, scale)) * 100d, MidpointRounding.AwayFromZero);
+            return (int)Math.Round(Math.Max(NormalScale, Math.Min(HardMaxScale, scale)) * 100d, MidpointRounding.AwayFromZero);
         }
 
         public static string FormatPercent(float scale)

@@ -326,7 +326,7 @@ namespace PeldeBex.BigHeads
             // Shifts run on uint so they are logical. Multiplications wrap in unchecked, so the
             // result does not depend on overflow checking.
             int h = seed ^ (int)((uint)seed >> 16);
-            h = unchecked(h * (int)0x7feb352d);
+            h = unchecked(h * 0x7feb352d);
             h = unchecked(h ^ (int)((uint)h >> 15));
             h = unchecked(h * (int)0x846ca68b);
             return unchecked((uint)h ^ ((uint)h >> 16));
@@ -345,8 +345,8 @@ namespace PeldeBex.BigHeads
                 hash *= 16777619u;
             }
             // Deaths and tick are mixed in, so the same name dying again gets a different seed.
-            hash ^= (uint)unchecked(deaths * (int)unchecked((int)0x9E3779B1u));
-            hash ^= (uint)unchecked(tick * (int)0x9E37);
+            hash ^= (uint)unchecked(deaths * (int)0x9E3779B1u);
+            hash ^= (uint)unchecked(tick * 0x9E37);
             return unchecked((int)hash);
         }
 
