@@ -410,7 +410,7 @@ namespace PeldeBex.BigHeads
             }
             var builder = new System.Text.StringBuilder(text.Length < maxLength + 8 ? text.Length : maxLength + 8);
             // Starting true drops leading whitespace. The final Trim drops a trailing space.
-            bool pendingSpace = true; // also swallows leading whitespace
+            bool pendingSpace = true;
             // The loop stops at maxLength + 1 kept chars. The extra one lets the cut below see
             // that the text was too long.
             for (int i = 0; i < text.Length && builder.Length < maxLength + 1; i++)
